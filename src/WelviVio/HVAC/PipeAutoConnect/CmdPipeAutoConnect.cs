@@ -758,9 +758,9 @@ namespace WelviVio.HVAC.PipeAutoConnect
                 {
                     return;
                 }
-                // For two vertical ducts the end face outlines are compared. Overlapping outlines
-                // get a transition, disjoint ones are merged, and any other result is bridged with
-                // a temporary duct and two elbows.
+                // For two vertical ducts the end face outlines are compared. Overlapping or nested
+                // outlines get a transition, coincident ones are merged, and separate ones or any
+                // other result are bridged with a temporary duct and two elbows.
                 if (ductFirst.IsZAxis() && ductSecond.IsZAxis())
                 {
                     TopologyRelateKindEnum state =
@@ -787,12 +787,12 @@ namespace WelviVio.HVAC.PipeAutoConnect
                         {
                             foreach (Connector subConnector in ductSecond.Piping.ConnectorManager.Connectors)
                             {
-                                double dis = connector.Origin.DistanceTo(subConnector.Origin);
-                                if (dis < dMinDis)
+                                double dConnDis = connector.Origin.DistanceTo(subConnector.Origin);
+                                if (dConnDis < dMinDis)
                                 {
                                     firstFirstConnector = connector;
                                     firstSecondConnector = subConnector;
-                                    dMinDis = dis;
+                                    dMinDis = dConnDis;
                                 }
                             }
                         }

@@ -3353,7 +3353,7 @@ namespace WelviVio.HVAC.RiserAutoConnectUtils
         /// </summary>
         /// <param name="con"></param>
         /// <returns></returns>
-        private static Connector GetOnlyRefCon(Connector con)
+        internal static Connector GetOnlyRefCon(Connector con)
         {
             Connector resultCon = null;
 

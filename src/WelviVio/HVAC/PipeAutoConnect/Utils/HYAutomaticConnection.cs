@@ -6,6 +6,7 @@ using Autodesk.Revit.DB.Electrical;
 using Autodesk.Revit.DB.Mechanical;
 using Connectors;
 using WelviVio.HVAC.RiserAutoConnectUtils;
+using WelviVio.Revit;
 
 namespace WelviVio.HVAC.PipeAutoConnect.Utils
 {
