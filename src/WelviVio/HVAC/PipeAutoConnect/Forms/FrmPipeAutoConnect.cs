@@ -42,8 +42,8 @@ namespace WelviVio.HVAC.PipeAutoConnect.Forms
             ShowInTaskbar = false;
 
             GroupBox grpStyle = new GroupBox { Text = "选择方式", Location = new Point(10, 5), Size = new Size(200, 50) };
-            rdoRectSel = new RadioButton { Text = "框选", Location = new Point(15, 20), AutoSize = true, Checked = true };
-            rdoSingleSel = new RadioButton { Text = "单选", Location = new Point(105, 20), AutoSize = true };
+            rdoRectSel = new RadioButton { Text = "框选", Location = new Point(15, 20), Width = 80, Checked = true };
+            rdoSingleSel = new RadioButton { Text = "单选", Location = new Point(105, 20), Width = 80 };
             grpStyle.Controls.Add(rdoRectSel);
             grpStyle.Controls.Add(rdoSingleSel);
 
