@@ -1566,10 +1566,9 @@ namespace WelviVio.HVAC.PipeAutoConnect
                     if (state.Equals(TopologyRelateKindEnum.Crosses) ||
                         state.Equals(TopologyRelateKindEnum.Contains))
                     {
-                        // Tray connections open their own transactions. When the caller already
-                        // has one started, Revit does not allow a nested Transaction, so these
-                        // paths end in the catch and roll back.
-                        Transaction t1 = new Transaction(doc, "连接管道");
+                        // Tray connections run in sub-transactions of the caller's transaction, so
+                        // each path can be rolled back on its own.
+                        SubTransaction t1 = new SubTransaction(doc);
                         t1.Start();
                         try
                         {
@@ -1601,7 +1600,7 @@ namespace WelviVio.HVAC.PipeAutoConnect
                     }
                     else if (state.Equals(TopologyRelateKindEnum.Relateless))
                     {
-                        Transaction t1 = new Transaction(doc, "连接管道");
+                        SubTransaction t1 = new SubTransaction(doc);
                         t1.Start();
                         try
                         {
@@ -1633,7 +1632,7 @@ namespace WelviVio.HVAC.PipeAutoConnect
                             }
                         }
 
-                        Transaction t1 = new Transaction(doc, "连接管道");
+                        SubTransaction t1 = new SubTransaction(doc);
                         t1.Start();
                         try
                         {
