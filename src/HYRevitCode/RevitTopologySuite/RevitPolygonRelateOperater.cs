@@ -99,8 +99,8 @@ namespace HYRevitCode.RevitTopologySuite
             List<XYZ> lstPoints = new List<XYZ>();
             foreach (Curve curve in loop)
             {
-                IList<XYZ> lstCurvePts = curve is Line ? new List<XYZ>() { curve.GetEndPoint(0) } : curve.Tessellate();
-                lstPoints.AddRange(curve is Line ? lstCurvePts : lstCurvePts.Take(lstCurvePts.Count - 1));
+                IList<XYZ> lstCurvePts = curve.Tessellate();
+                lstPoints.AddRange(lstCurvePts.Take(lstCurvePts.Count - 1));
             }
 
             // 未闭合的轮廓补上末端点
