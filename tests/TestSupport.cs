@@ -7,6 +7,10 @@ using Autodesk.Revit.DB;
 using WelviVio.Controls;
 using WelviVio.HVAC.PipeAutoConnect;
 using WelviVio.HVAC.PipeAutoConnect.Forms;
+using Xunit;
+
+// WinForms under Mono is not safe across threads: the test classes run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace PipeAutoConnect.Tests
 {

@@ -165,20 +165,19 @@ namespace WelviVio.Revit
         /// </summary>
         protected static FamilyInstance ConnectThree(IList<MEPCurve> lstMep)
         {
-            for (int nIndex = 0; nIndex < 3; nIndex++)
+            for (int nBranch = 2; nBranch >= 0; nBranch--)
             {
-                MEPCurve mepRunOne = lstMep[nIndex];
-                MEPCurve mepRunTwo = lstMep[(nIndex + 1) % 3];
-                MEPCurve mepBranch = lstMep[(nIndex + 2) % 3];
-                if (RiserAutoConnectUtil.IsTwoPipeOnSameLine(new List<MEPCurve>() { mepRunOne, mepRunTwo }))
+                List<MEPCurve> lstRun = lstMep.Where((mep, n) => n != nBranch).ToList();
+                MEPCurve mepBranch = lstMep[nBranch];
+                if (RiserAutoConnectUtil.IsTwoPipeOnSameLine(lstRun))
                 {
-                    XYZ ptInter = GetJunction(mepRunOne, mepBranch);
+                    XYZ ptInter = GetJunction(lstRun[0], mepBranch);
                     if (ptInter != null && IsInside(mepBranch, ptInter))
                     {
-                        return NewCross(mepRunOne, mepRunTwo, mepBranch, mepBranch);
+                        return NewCross(lstRun[0], lstRun[1], mepBranch, mepBranch);
                     }
 
-                    return NewTee(mepRunOne, mepRunTwo, mepBranch);
+                    return NewTee(lstRun[0], lstRun[1], mepBranch);
                 }
             }
 
