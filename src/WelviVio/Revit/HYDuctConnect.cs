@@ -10,13 +10,8 @@ namespace WelviVio.Revit
     /// <summary>
     /// 风管自动连接
     /// </summary>
-    public class HYDuctConnect
+    public class HYDuctConnect : HYMepConnect
     {
-        /// <summary>
-        /// 连接角度（弧度）
-        /// </summary>
-        public double dAngle = Math.PI / 2;
-
         /// <summary>
         /// 是否按矩形处理
         /// </summary>
@@ -28,11 +23,11 @@ namespace WelviVio.Revit
         public bool bIsYZW = false;
 
         /// <summary>
-        /// 连接 2 至 4 根风管
+        /// 连接 2 至 4 根风管；两根平行不共线时只置 bIsYZW，由调用者处理
         /// </summary>
         public bool NewSomeConnect(List<Duct> ducts)
         {
-            throw new NotImplementedException();
+            return Connect(ducts?.Cast<MEPCurve>().ToList());
         }
 
         /// <summary>
@@ -40,23 +35,32 @@ namespace WelviVio.Revit
         /// </summary>
         public bool NewTransitionFitting(List<Duct> ducts)
         {
-            throw new NotImplementedException();
+            return ConnectTransition(ducts?.Cast<MEPCurve>().ToList());
         }
 
         /// <summary>
-        /// 倾斜三通连接
+        /// 倾斜三通连接（bFlag 未用）
         /// </summary>
         public static bool ConnectInclinedMepTeeFitting(List<MEPCurve> mepCurves, double angle, Document doc, bool bFlag)
         {
-            throw new NotImplementedException();
+            return RunInSubTransaction(doc, () => new RiserAutoConnectUtil(mepCurves).DealTwoIntersectionPipe());
         }
 
         /// <summary>
-        /// 按角度的三通连接
+        /// 按角度的三通连接（bNonRight 未用）
         /// </summary>
         public bool ConnectMepTeeFittingForAngle(List<MEPCurve> mepCurves, double angle, Document doc, bool bNonRight)
         {
-            throw new NotImplementedException();
+            return RunInSubTransaction(doc, () => new RiserAutoConnectUtil(mepCurves).AutoConnectTwoMepWithAngle(mepCurves, angle));
+        }
+
+        /// <summary>
+        /// 两根平行不共线的风管：不在此连接，置 bIsYZW 交给调用者做乙字弯或变径
+        /// </summary>
+        protected override bool ConnectParallel(MEPCurve mepOne, MEPCurve mepTwo)
+        {
+            bIsYZW = true;
+            return false;
         }
 
         /// <summary>
