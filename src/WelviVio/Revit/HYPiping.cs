@@ -351,23 +351,10 @@ namespace WelviVio.Revit
                 return;
             }
 
-            // 两管端点中相距最远的一对即两个远端
-            Curve curve = GetLocationCurve();
-            Curve curveOther = GetLine(other);
-            XYZ ptFarOther = null;
-            double dMaxDis = -1;
-            for (int i = 0; i < 2; i++)
-            {
-                for (int j = 0; j < 2; j++)
-                {
-                    double dDis = curve.GetEndPoint(i).DistanceTo(curveOther.GetEndPoint(j));
-                    if (dDis > dMaxDis)
-                    {
-                        dMaxDis = dDis;
-                        ptFarOther = curveOther.GetEndPoint(j);
-                    }
-                }
-            }
+            // 共线两管最近一对端点之外的即两个远端
+            XYZ ptNear, ptNearOther, ptFar, ptFarOther;
+            new RiserAutoConnectUtil(new List<MEPCurve>() { m_piping, other }).FindTwoMepCurveCloseEndPoint(
+                m_piping, other, out ptNear, out ptNearOther, out ptFar, out ptFarOther);
 
             double dValue;
             Connector conFarRef = RiserAutoConnectUtil.GetOnlyRefCon(
