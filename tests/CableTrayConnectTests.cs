@@ -5,6 +5,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Electrical;
 using WelviVio.HVAC.PipeAutoConnect;
 using Xunit;
+using static PipeAutoConnect.Tests.TestModel;
 
 namespace PipeAutoConnect.Tests
 {
@@ -24,24 +25,6 @@ namespace PipeAutoConnect.Tests
         {
             new CmdPipeAutoConnect().DealAutoConnectCabletray(trays.ToList(), dAngle,
                 new WelviVio.HVAC.PipeAutoConnect.Utils.HYAutomaticConnection(), model.Doc);
-        }
-
-        /// <summary>The curves the fitting's ports are joined to, in port order.</summary>
-        private static List<Element> Joined(FamilyInstance fitting)
-        {
-            return fitting.MEPModel.ConnectorManager.Connectors.Cast<Connector>()
-                .Select(con => con.AllRefs.Cast<Connector>().Single().Owner).ToList();
-        }
-
-        private static void AssertAt(XYZ expected, MEPCurve mep, int nEnd)
-        {
-            XYZ actual = (mep.Location as LocationCurve).Curve.GetEndPoint(nEnd);
-            Assert.True(expected.IsAlmostEqualTo(actual, 1e-6), expected + " != " + actual);
-        }
-
-        private static CableTray NewOne(TestModel model, params CableTray[] old)
-        {
-            return model.Live<CableTray>().Single(tray => old.All(o => o.Id != tray.Id));
         }
 
         [Fact]
@@ -73,7 +56,7 @@ namespace PipeAutoConnect.Tests
 
                 Deal(model, Math.PI / 2, main, branch);
 
-                CableTray mainRest = NewOne(model, main, branch);
+                CableTray mainRest = Other<CableTray>(model, main, branch);
                 Assert.Equal(new Element[] { main, mainRest, branch }, Joined(model.Fittings("三通").Single()));
                 AssertAt(new XYZ(4, 0, 10), main, 1);
                 AssertAt(new XYZ(10, 0, 10), mainRest, 1);
@@ -92,7 +75,7 @@ namespace PipeAutoConnect.Tests
 
                 Deal(model, Math.PI / 4, trayOne, trayTwo);
 
-                CableTray link = NewOne(model, trayOne, trayTwo);
+                CableTray link = Other<CableTray>(model, trayOne, trayTwo);
                 List<FamilyInstance> lstElbow = model.Fittings("弯头");
                 Assert.Equal(2, lstElbow.Count);
                 Assert.Contains(lstElbow, elbow => Joined(elbow).Contains(trayOne) && Joined(elbow).Contains(link));

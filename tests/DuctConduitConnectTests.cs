@@ -9,6 +9,7 @@ using WelviVio.HVAC.PipeAutoConnect.Utils;
 using WelviVio.HVAC.RiserAutoConnectUtils;
 using WelviVio.Revit;
 using Xunit;
+using static PipeAutoConnect.Tests.TestModel;
 
 namespace PipeAutoConnect.Tests
 {
@@ -46,20 +47,6 @@ namespace PipeAutoConnect.Tests
             ComboBox cmbAngle = model.Form.Controls.OfType<ComboBox>().Single();
             cmbAngle.SelectedIndex = cmbAngle.Items.IndexOf(strAngle);
         }
-
-        /// <summary>The curves the fitting's ports are joined to, in port order.</summary>
-        private static List<Element> Joined(FamilyInstance fitting) =>
-            fitting.MEPModel.ConnectorManager.Connectors.Cast<Connector>()
-                .Select(con => con.AllRefs.Cast<Connector>().Single().Owner).ToList();
-
-        private static void AssertAt(XYZ expected, MEPCurve mep, int nEnd)
-        {
-            XYZ actual = (mep.Location as LocationCurve).Curve.GetEndPoint(nEnd);
-            Assert.True(expected.IsAlmostEqualTo(actual, 1e-6), expected + " != " + actual);
-        }
-
-        private static T Other<T>(TestModel model, params MEPCurve[] known) where T : MEPCurve =>
-            model.Live<T>().Single(mep => known.All(k => k.Id != mep.Id));
 
         #region 风管
 

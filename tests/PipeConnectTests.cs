@@ -5,6 +5,7 @@ using Autodesk.Revit.DB.Plumbing;
 using WelviVio.HVAC.PipeAutoConnect;
 using WelviVio.Revit;
 using Xunit;
+using static PipeAutoConnect.Tests.TestModel;
 
 namespace PipeAutoConnect.Tests
 {
@@ -26,19 +27,6 @@ namespace PipeAutoConnect.Tests
             new CmdPipeAutoConnect().DealAutoConnectPipe(pipes.ToList(), model.Form, new HYPipeConnect(), model.Doc,
                 ref lstId, out nMark);
             return nMark;
-        }
-
-        /// <summary>The curves the fitting's ports are joined to, in port order.</summary>
-        private static List<Element> Joined(FamilyInstance fitting)
-        {
-            return fitting.MEPModel.ConnectorManager.Connectors.Cast<Connector>()
-                .Select(con => con.AllRefs.Cast<Connector>().Single().Owner).ToList();
-        }
-
-        private static void AssertAt(XYZ expected, MEPCurve mep, int nEnd)
-        {
-            XYZ actual = (mep.Location as LocationCurve).Curve.GetEndPoint(nEnd);
-            Assert.True(expected.IsAlmostEqualTo(actual, 1e-6), expected + " != " + actual);
         }
 
         [Fact]

@@ -60,6 +60,25 @@ namespace PipeAutoConnect.Tests
             return new FilteredElementCollector(Doc).OfClass(typeof(T)).ToElements().Cast<T>().ToList();
         }
 
+        /// <summary>The curves the fitting's ports are joined to, in port order.</summary>
+        public static List<Element> Joined(FamilyInstance fitting)
+        {
+            return fitting.MEPModel.ConnectorManager.Connectors.Cast<Connector>()
+                .Select(con => con.AllRefs.Cast<Connector>().Single().Owner).ToList();
+        }
+
+        public static void AssertAt(XYZ expected, MEPCurve mep, int nEnd)
+        {
+            XYZ actual = (mep.Location as LocationCurve).Curve.GetEndPoint(nEnd);
+            Assert.True(expected.IsAlmostEqualTo(actual, 1e-6), expected + " != " + actual);
+        }
+
+        /// <summary>The one live curve of kind T that is none of the known ones.</summary>
+        public static T Other<T>(TestModel model, params MEPCurve[] known) where T : MEPCurve
+        {
+            return model.Live<T>().Single(mep => known.All(k => k.Id != mep.Id));
+        }
+
         /// <summary>Calls a private or public method of CmdPipeAutoConnect by reflection.</summary>
         public static object CallCommand(string name, params object[] args)
         {
