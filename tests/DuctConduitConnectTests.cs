@@ -177,6 +177,26 @@ namespace PipeAutoConnect.Tests
             }
         }
 
+        [Fact]
+        public void Ducts_AtTwoHeights_ThatPassNoNearestPoint_GiveMinusOneAndChangeNothing()
+        {
+            // Neither duct passes the point nearest the other: no tee can split one of them
+            using (TestModel model = new TestModel())
+            {
+                Duct ductOne = NewDuct(model, new XYZ(0, 0, 3), new XYZ(5, 0, 3), W, TestModel.Mm(200));
+                Duct ductTwo = NewDuct(model, new XYZ(10, 5, 9), new XYZ(10, 9, 9), W, TestModel.Mm(200));
+                model.Start();
+
+                Assert.Equal(-1, DealDuct(model, ductOne, ductTwo));
+                model.Trans.RollBack();
+
+                Assert.Equal(new[] { ductOne, ductTwo }, model.Live<Duct>());
+                Assert.Empty(model.Fittings());
+                AssertAt(new XYZ(5, 0, 3), ductOne, 1);
+                AssertAt(new XYZ(10, 5, 9), ductTwo, 0);
+            }
+        }
+
         #endregion
 
         #region 线管

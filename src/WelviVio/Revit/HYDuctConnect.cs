@@ -47,11 +47,13 @@ namespace WelviVio.Revit
         }
 
         /// <summary>
-        /// 按角度的三通连接（bNonRight 未用）
+        /// 按角度的三通连接：一根风管在与另一根最近处穿过时打断它，否则不连接（bNonRight 未用）
         /// </summary>
         public bool ConnectMepTeeFittingForAngle(List<MEPCurve> mepCurves, double angle, Document doc, bool bNonRight)
         {
-            return RunInSubTransaction(doc, () => new RiserAutoConnectUtil(mepCurves).AutoConnectTwoMepWithAngle(mepCurves, angle));
+            return RunInSubTransaction(doc, () =>
+                (IsPassNearestPoint(mepCurves[0], mepCurves[1]) || IsPassNearestPoint(mepCurves[1], mepCurves[0]))
+                && new RiserAutoConnectUtil(mepCurves).AutoConnectTwoMepWithAngle(mepCurves, angle));
         }
 
         /// <summary>

@@ -328,6 +328,14 @@ namespace WelviVio.Revit
         }
 
         /// <summary>
+        /// 管线在离另一根管轴线最近的点处穿过（该点在管内部），可在此打断
+        /// </summary>
+        protected static bool IsPassNearestPoint(MEPCurve mep, MEPCurve other)
+        {
+            return IsInside(mep, new HYPiping<MEPCurve>(mep).GetDefPlaneInterPoint(other));
+        }
+
+        /// <summary>
         /// 两根管的截面尺寸相同
         /// </summary>
         protected static bool IsSameSize(MEPCurve mepOne, MEPCurve mepTwo)

@@ -45,8 +45,7 @@ namespace WelviVio.HVAC.PipeAutoConnect.Utils
         {
             List<MEPCurve> lstMep = new List<MEPCurve>() { cableTrays[0], cableTrays[2] };
             return IsUsable(lstMep, 2, 2) && RunInSubTransaction(lstMep[0].Document, () =>
-                IsInside(lstMep[0], new HYPiping<MEPCurve>(lstMep[0]).GetDefPlaneInterPoint(lstMep[1]))
-                && new RiserAutoConnectUtil(lstMep).AutoConnectTwoMepWithAngle(lstMep, dAngle));
+                IsPassNearestPoint(lstMep[0], lstMep[1]) && new RiserAutoConnectUtil(lstMep).AutoConnectTwoMepWithAngle(lstMep, dAngle));
         }
 
         /// <summary>

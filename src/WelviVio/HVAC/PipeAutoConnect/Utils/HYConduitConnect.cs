@@ -26,8 +26,7 @@ namespace WelviVio.HVAC.PipeAutoConnect.Utils
         protected override bool ConnectSkew(MEPCurve mepOne, MEPCurve mepTwo)
         {
             List<MEPCurve> lstMep = new List<MEPCurve>() { mepOne, mepTwo };
-            if (IsInside(mepOne, new HYPiping<MEPCurve>(mepOne).GetDefPlaneInterPoint(mepTwo))
-                || IsInside(mepTwo, new HYPiping<MEPCurve>(mepTwo).GetDefPlaneInterPoint(mepOne)))
+            if (IsPassNearestPoint(mepOne, mepTwo) || IsPassNearestPoint(mepTwo, mepOne))
             {
                 return new RiserAutoConnectUtil(lstMep).AutoConnectTwoMepWithAngle(lstMep, dAngle);
             }
