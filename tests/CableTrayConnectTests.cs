@@ -140,6 +140,25 @@ namespace PipeAutoConnect.Tests
         }
 
         [Fact]
+        public void Vertical_TraysWhoseFacingEndsAreTaken_GetAMessageAndKeepTheirTransition()
+        {
+            using (TestModel model = new TestModel())
+            {
+                CableTray lower = NewTray(model, new XYZ(0, 0, 0), new XYZ(0, 0, 5));
+                CableTray upper = CableTray.Create(model.Doc, new XYZ(0, 0, 6), new XYZ(0, 0, 10), TestModel.Mm(100), TestModel.Mm(50));
+                model.Start();
+                Deal(model, Math.PI / 2, lower, upper);
+                FamilyInstance transition = model.Fittings("过渡件").Single();
+
+                List<string> lstText = AnswerMessages(() => Deal(model, Math.PI / 2, lower, upper));
+
+                Assert.Single(lstText);
+                Assert.Same(transition, model.Fittings().Single());
+                Assert.Equal(new Element[] { lower, upper }, Joined(transition));
+            }
+        }
+
+        [Fact]
         public void NoStrategy_ForParallelTraysTooFarApartForTheAngle_ThrowsAndLeavesTheModel()
         {
             // At 30° the link would run past the long tray's far end, so every strategy refuses.

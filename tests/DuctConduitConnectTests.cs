@@ -197,6 +197,23 @@ namespace PipeAutoConnect.Tests
             }
         }
 
+        [Fact]
+        public void Ducts_ParallelAndDrawnOppositeWays_WhoseEndsOverlap_GetATransition()
+        {
+            // The end outlines overlap in part, whichever way each duct was drawn
+            using (TestModel model = new TestModel())
+            {
+                Duct ductOne = NewDuct(model, new XYZ(0, 0, 10), new XYZ(4, 0, 10));
+                Duct ductTwo = NewDuct(model, new XYZ(9, 0.5, 10), new XYZ(5, 0.5, 10));
+                model.Start();
+
+                Assert.Equal(0, DealDuct(model, ductOne, ductTwo));
+
+                Assert.Equal(new HashSet<Element> { ductOne, ductTwo }, new HashSet<Element>(Joined(model.Fittings("过渡件").Single())));
+                Assert.Empty(model.Fittings("弯头"));
+            }
+        }
+
         #endregion
 
         #region 线管

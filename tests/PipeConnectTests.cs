@@ -1,8 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Plumbing;
 using WelviVio.HVAC.PipeAutoConnect;
+using WelviVio.HVAC.RiserAutoConnectUtils;
 using WelviVio.Revit;
 using Xunit;
 using static PipeAutoConnect.Tests.TestModel;
@@ -188,6 +190,26 @@ namespace PipeAutoConnect.Tests
 
                 Assert.Equal(new Element[] { riser, pipe }, Joined(model.Fittings("弯头").Single()));
                 AssertAt(new XYZ(0, 0, 5), riser, 1);
+            }
+        }
+
+        [Fact]
+        public void RiserUtility_AngledElbowsWithoutAStub_JoinTheSlopeToBothPipes()
+        {
+            using (TestModel model = new TestModel())
+            {
+                Pipe lower = NewPipe(model, new XYZ(0, 0, 10), new XYZ(5, 0, 10));
+                Pipe upper = NewPipe(model, new XYZ(5, 0, 12), new XYZ(5, 6, 12));
+                model.Start();
+
+                Assert.True(RiserAutoConnectUtil.ConnectMepElbowFittingForAngle(new List<MEPCurve> { lower, upper },
+                    Math.PI / 2, model.Doc));
+
+                Pipe slope = Other<Pipe>(model, lower, upper);
+                List<FamilyInstance> lstElbow = model.Fittings("弯头");
+                Assert.Equal(2, lstElbow.Count);
+                Assert.Contains(lstElbow, elbow => new HashSet<Element>(Joined(elbow)).SetEquals(new Element[] { upper, slope }));
+                Assert.Contains(lstElbow, elbow => new HashSet<Element>(Joined(elbow)).SetEquals(new Element[] { lower, slope }));
             }
         }
 

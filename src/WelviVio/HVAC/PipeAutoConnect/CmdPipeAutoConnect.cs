@@ -89,7 +89,7 @@ namespace WelviVio.HVAC.PipeAutoConnect
 
             // Schedules and sheets cannot host these picks, so the command stops before any form
             // opens.
-            if (commandData.Application.ActiveUIDocument.Document.ActiveView.ViewType == ViewType.ProjectBrowser)
+            if (commandData.Application.ActiveUIDocument.Document.ActiveView.ViewType == ViewType.Schedule)
             {
 
                 MessageBox.Show("不能在明细表中单击连接\n请在平面、立面等视图中使用此项功能！", "提示", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -286,7 +286,7 @@ namespace WelviVio.HVAC.PipeAutoConnect
                                 }
 
                                 int nMark = 0;
-                                for (int nIndex = 0; nIndex < group1.Count; nIndex++)
+                                for (int nIndex = 0; nIndex < group1.Count && trans.HasStarted(); nIndex++)
                                 {
                                     Element elem1 = group1[nIndex];
                                     Element elem2 = group2[nIndex];
@@ -1055,7 +1055,7 @@ namespace WelviVio.HVAC.PipeAutoConnect
 
                             // The face returned is the first planar face whose normal is parallel
                             // to the axis, which is an end face of the curve.
-                            if (planarFace.FaceNormal.IsParallelTo(lineOne.Direction) && planarFace != null)
+                            if (planarFace != null && planarFace.FaceNormal.IsParallelTo(lineOne.Direction))
                             {
                                 return planarFace;
                             }
@@ -1077,7 +1077,7 @@ namespace WelviVio.HVAC.PipeAutoConnect
                     {
                         planarFace = face as PlanarFace;
                         Line lineAxis = (duct.Location as LocationCurve).Curve as Line; //管道的方向
-                        if (planarFace.FaceNormal.IsParallelTo(lineAxis.Direction) && planarFace != null)
+                        if (planarFace != null && planarFace.FaceNormal.IsParallelTo(lineAxis.Direction))
                         {
                             return planarFace;
                         }
@@ -1110,7 +1110,7 @@ namespace WelviVio.HVAC.PipeAutoConnect
 
             // The angle between the first face normal and Z decides how far both outlines are
             // rotated into a vertical plane. Both faces use this same angle.
-            double dAngleOne = planarFaceOne.FaceNormal.AngleOnPlaneTo(XYZ.Zero, XYZ.BasisZ);
+            double dAngleOne = planarFaceOne.FaceNormal.AngleTo(XYZ.BasisZ);
 
             //将管道的法线做投影
             Plane plane = CreatePlanByNormalAndOrigin(XYZ.BasisZ,
@@ -1370,7 +1370,6 @@ namespace WelviVio.HVAC.PipeAutoConnect
             CurveLoop curveLoop = new CurveLoop();
             List<CurveLoop> curveLoops = null;
             List<XYZ> ptSave = new List<XYZ>();
-            bool reverse = false;
             // The outer loop is projected, optionally transformed, and chained end to end. A
             // segment whose start does not meet the previous end is reversed so that CurveLoop
             // accepts it.
@@ -1405,32 +1404,27 @@ namespace WelviVio.HVAC.PipeAutoConnect
                         foreach (var ptTmp in ptSave)
                         {
                             // When a segment starts at the origin of an earlier one, it is
-                            // reversed. Once reverse is set, it stays set, so every later segment
-                            // is skipped from the loop.
+                            // reversed before it is appended like any other segment.
                             if ((curve as Line).Origin.DistanceTo(ptTmp) < 0.0001)
                             {
                                 curve = Line.CreateBound(line.GetEndPoint(1), line.GetEndPoint(0));
-                                reverse = true;
                                 break;
                             }
                         }
                     }
 
-                    if (reverse == false)
+                    // If Append rejects the segment because it is discontinuous, the reversed
+                    // copy is tried instead.
+                    try
                     {
-                        // If Append rejects the segment because it is discontinuous, the reversed
-                        // copy is tried instead.
-                        try
-                        {
-                            curveLoop.Append(curve);
-                        }
-                        catch (Exception e)
-                        {
-                            XYZ ptStart = curve.GetEndPoint(0);
-                            XYZ ptEnd = curve.GetEndPoint(1);
-                            curveLoop.Append(Line.CreateBound(
-                                new XYZ(ptEnd.X, ptEnd.Y, ptEnd.Z), new XYZ(ptStart.X, ptStart.Y, ptStart.Z)));
-                        }
+                        curveLoop.Append(curve);
+                    }
+                    catch (Exception e)
+                    {
+                        XYZ ptStart = curve.GetEndPoint(0);
+                        XYZ ptEnd = curve.GetEndPoint(1);
+                        curveLoop.Append(Line.CreateBound(
+                            new XYZ(ptEnd.X, ptEnd.Y, ptEnd.Z), new XYZ(ptStart.X, ptStart.Y, ptStart.Z)));
                     }
 
                     if (curve is Arc == false)
@@ -1581,12 +1575,13 @@ namespace WelviVio.HVAC.PipeAutoConnect
                             lstConnect = hyCableTrayFirst.GetAppropriateConnector(
                                 cableTrays.Cast<CableTray>().ToList()[1]);
                             // When a connector is missing or both are already connected, a message
-                            // is shown. Execution then still continues to the transition call.
+                            // is shown and nothing is created.
                             if (lstConnect[0] == null || lstConnect[1] == null ||
                                 (lstConnect[0].IsConnected && lstConnect[1].IsConnected))
                             {
                                 MessageBox.Show("自动连接失败");
                                 t1.RollBack();
+                                return;
                             }
 
                             FittingHelper.UpdateAngle(doc, Utils.CableTrayFittingType.Transition, hyCableTrayFirst);
@@ -2500,7 +2495,7 @@ namespace WelviVio.HVAC.PipeAutoConnect
                     
                 }
 
-                if (nCountLlstElems == 2)
+                if (llstElems.Count == 2)
                 {
                     // When the two groups have different sizes, only the larger one goes forward.
                     // GetRangeGroups later splits it by position.

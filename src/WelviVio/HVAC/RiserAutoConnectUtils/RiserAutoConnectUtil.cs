@@ -1625,13 +1625,15 @@ namespace WelviVio.HVAC.RiserAutoConnectUtils
 
                 if (conSlopeEnd != null)
                 {
-                    // conHoriEnd and conHoriStart stay null when bCreteHoriMep is false. These
-                    // elbow calls are reached in that case too, and any exception becomes a false
-                    // return.
-                    doc.Create.NewElbowFitting(conSlopeEnd, conHoriEnd);
+                    // Without a horizontal stub, the slope's end meets the fixed pipe directly.
+                    if (bCreteHoriMep)
+                    {
+                        doc.Create.NewElbowFitting(conSlopeEnd, conHoriEnd);
+                    }
+
                     XYZ ptFixedInter = new XYZ(ptInter.X, ptInter.Y, ptFixed.Z);
                     Connector conFixed = GetNearPointConnector(mepFixed, ptFixedInter, out dDis);
-                    doc.Create.NewElbowFitting(conFixed, conHoriStart);
+                    doc.Create.NewElbowFitting(conFixed, conHoriStart ?? conSlopeEnd);
                 }
             }
             catch (Exception)
