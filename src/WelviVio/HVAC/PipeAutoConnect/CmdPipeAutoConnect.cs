@@ -108,7 +108,7 @@ namespace WelviVio.HVAC.PipeAutoConnect
             HYRevitCode.EntQuickSel quickselect = new EntQuickSel();
 
             Transaction tran = null;
-            List<ElementId> loveMe = new List<ElementId>();
+            List<ElementId> lstDelId = new List<ElementId>();
 
             try
             {
@@ -158,7 +158,7 @@ namespace WelviVio.HVAC.PipeAutoConnect
                 FrmPipeAutoConnect frm = new FrmPipeAutoConnect(hWndRevit);
                 frm.Show(hWndRevit);
 
-                var fused = 0;
+                var nFocused = 0;
                 #endregion
 
                 while (true)
@@ -169,10 +169,10 @@ namespace WelviVio.HVAC.PipeAutoConnect
                     frm.EscFlag = true;
                     // Focus is handed back to Revit only on the first pass, so the first pick
                     // works without clicking into the view.
-                    if (fused == 0)
+                    if (nFocused == 0)
                     {
                         frm.SetRvtFocus();
-                        fused++;
+                        nFocused++;
                     }
 
                     using (Transaction trans = new Transaction(doc, "连接管道"))
@@ -325,7 +325,7 @@ namespace WelviVio.HVAC.PipeAutoConnect
                                     // call. After the loop it holds only the conduit result of the
                                     // last pair.
                                     nMark = 0;
-                                    DealAutoConnectPipe(hPipes, frm, myPipeConnect, doc, ref loveMe, out nMark);
+                                    DealAutoConnectPipe(hPipes, frm, myPipeConnect, doc, ref lstDelId, out nMark);
                                     if (nMark == -1)
                                     {
                                         MessageBox.Show("暂未完成此类型的自动连接", "提示", MessageBoxButtons.OK,
@@ -401,7 +401,7 @@ namespace WelviVio.HVAC.PipeAutoConnect
 
                                 int nMark = 0;
 
-                                DealAutoConnectPipe(hPipes, frm, myPipeConnect, doc, ref loveMe, out nMark);
+                                DealAutoConnectPipe(hPipes, frm, myPipeConnect, doc, ref lstDelId, out nMark);
                                 if (nMark == -1)
                                 {
                                     MessageBox.Show("暂未完成此类型的自动连接", "提示", MessageBoxButtons.OK,
@@ -797,12 +797,12 @@ namespace WelviVio.HVAC.PipeAutoConnect
                             }
                         }
 
-                        // orin1End is the nearest connector of the second duct, brought to the
+                        // origin1End is the nearest connector of the second duct, brought to the
                         // height of the first one. The base run is horizontal, running from the
                         // first connector.
-                        XYZ orin1End = new XYZ(firstSecondConnector.Origin.X,
+                        XYZ origin1End = new XYZ(firstSecondConnector.Origin.X,
                             firstSecondConnector.Origin.Y, firstFirstConnector.Origin.Z);
-                        Line lineBase = Line.CreateBound(firstFirstConnector.Origin, orin1End);
+                        Line lineBase = Line.CreateBound(firstFirstConnector.Origin, origin1End);
 
                         // A copy of the first duct becomes the connecting segment, so it inherits
                         // the type and size of the first duct.
@@ -811,7 +811,7 @@ namespace WelviVio.HVAC.PipeAutoConnect
                         LocationCurve lcOne = ductTmp.Location as LocationCurve;
                         lcOne.Curve = lineBase;
 
-                        var heiOne = firstFirstConnector.Origin.DistanceTo(orin1End);
+                        var heiOne = firstFirstConnector.Origin.DistanceTo(origin1End);
                         double dis = 0;
                         // When the angle is not exactly 90 degrees (compared in radians, pi/2),
                         // the vertical rise is the run length times tan(angle). For example, a run
@@ -856,10 +856,10 @@ namespace WelviVio.HVAC.PipeAutoConnect
 
                         lcOne.Curve = Line.CreateBound(firstFirstConnector.Origin, origin2End);
 
-                        MEPCurve ductSecondt = ductSecond.Piping;
+                        MEPCurve mepSecond = ductSecond.Piping;
                         // The second duct is extended to the top of the link so that its end meets
                         // the new segment before the elbows are made.
-                        RiserAutoConnectUtils.RiserAutoConnectUtil.ExtendMepToPoint(origin2End, ref ductSecondt);
+                        RiserAutoConnectUtils.RiserAutoConnectUtil.ExtendMepToPoint(origin2End, ref mepSecond);
 
                         double dValue = 0;
 
@@ -1118,7 +1118,7 @@ namespace WelviVio.HVAC.PipeAutoConnect
             XYZ ptOne = CalcProjPointByPlane(planarFaceOne.FaceNormal, plane); //法线的投影点
 
             XYZ nOne = null;
-            XYZ nOne1 = null;
+            XYZ nTwo = null;
             // When the normal is already horizontal, its projection is parallel to it and the
             // cross product would be zero, so the rotation axis is taken from Z instead.
             if (planarFaceOne.FaceNormal.IsParallelTo(ptOne))
@@ -1132,27 +1132,27 @@ namespace WelviVio.HVAC.PipeAutoConnect
 
             if (planarFaceTwo.FaceNormal.IsParallelTo(ptOne))
             {
-                nOne1 = planarFaceTwo.FaceNormal.CrossProduct(XYZ.BasisZ);
+                nTwo = planarFaceTwo.FaceNormal.CrossProduct(XYZ.BasisZ);
             }
             else
             {
-                nOne1 = planarFaceTwo.FaceNormal.CrossProduct(ptOne);
+                nTwo = planarFaceTwo.FaceNormal.CrossProduct(ptOne);
             }
 
             Transform transformFirst1 = Transform.CreateRotation(nOne,
                 Math.PI / 2 - dAngleOne); //将管道旋转到竖直平面，与高度平面平行
-            Transform transformFirst2 = Transform.CreateRotation(nOne1,
+            Transform transformFirst2 = Transform.CreateRotation(nTwo,
                 Math.PI / 2 - dAngleOne); //将管道旋转到竖直平面，与高度平面平行
 
-            Autodesk.Revit.DB.Plane t = CreatePlanByNormalAndOrigin(lineFirstDirect, doc.ActiveView.Origin);
+            Autodesk.Revit.DB.Plane planeOne = CreatePlanByNormalAndOrigin(lineFirstDirect, doc.ActiveView.Origin);
 
             RevitPolygonDataBean polygonDataBean1 =
-                GetPolygonDataFromFilledRegion(planarFaceOne, t, transformFirst1);
+                GetPolygonDataFromFilledRegion(planarFaceOne, planeOne, transformFirst1);
 
-            Plane t1 = CreatePlanByNormalAndOrigin(lineFirstDirect1, doc.ActiveView.Origin);
+            Plane planeTwo = CreatePlanByNormalAndOrigin(lineFirstDirect1, doc.ActiveView.Origin);
 
             RevitPolygonDataBean polygonDataBean2 =
-                GetPolygonDataFromFilledRegion(planarFaceTwo, t1, transformFirst2);
+                GetPolygonDataFromFilledRegion(planarFaceTwo, planeTwo, transformFirst2);
 
             // A default-initialized enum is overwritten by TryGetPolygonRelate. On failure Empty
             // is returned, and the callers treat that like any other non-overlapping case and use
@@ -1210,7 +1210,7 @@ namespace WelviVio.HVAC.PipeAutoConnect
 
                 Options options = new Options();
                 GeometryElement slab = element.get_Geometry(options);
-                XYZ dis = null;
+                XYZ vecNormal = null;
                 foreach (var item in slab)
                 {
                     if (item is Solid)
@@ -1223,8 +1223,8 @@ namespace WelviVio.HVAC.PipeAutoConnect
                                 placeItem.FaceNormal.IsParallelTo(((element.Location as LocationCurve).Curve as Line)
                                     .Direction) == false)
                             {
-                                dis = placeItem.FaceNormal;
-                                if (dis != null)
+                                vecNormal = placeItem.FaceNormal;
+                                if (vecNormal != null)
                                 {
                                     break;
                                 }
@@ -1233,7 +1233,7 @@ namespace WelviVio.HVAC.PipeAutoConnect
                     }
                 }
 
-                lineFirstDirect = dis;
+                lineFirstDirect = vecNormal;
             }
             else
             {
@@ -1266,7 +1266,7 @@ namespace WelviVio.HVAC.PipeAutoConnect
 
                 Options options = new Options();
                 GeometryElement slab = element.get_Geometry(options);
-                XYZ dis = null;
+                XYZ vecNormal = null;
                 foreach (var item in slab)
                 {
                     if (item is Solid)
@@ -1279,8 +1279,8 @@ namespace WelviVio.HVAC.PipeAutoConnect
                                 placeItem.FaceNormal.IsParallelTo(((element.Location as LocationCurve).Curve as Line)
                                     .Direction) == false)
                             {
-                                dis = placeItem.FaceNormal;
-                                if (dis != null)
+                                vecNormal = placeItem.FaceNormal;
+                                if (vecNormal != null)
                                 {
                                     break;
                                 }
@@ -1289,21 +1289,21 @@ namespace WelviVio.HVAC.PipeAutoConnect
                     }
                 }
 
-                lineFirstDirect1 = dis;
+                lineFirstDirect1 = vecNormal;
             }
             else
             {
                 lineFirstDirect1 = ((hyDuct1.Location as LocationCurve).Curve as Line).Direction;
             }
 
-            Plane t = CreatePlanByNormalAndOrigin(lineFirstDirect, doc.ActiveView.Origin);
-            Plane t1 = CreatePlanByNormalAndOrigin(lineFirstDirect1, doc.ActiveView.Origin);
+            Plane planeOne = CreatePlanByNormalAndOrigin(lineFirstDirect, doc.ActiveView.Origin);
+            Plane planeTwo = CreatePlanByNormalAndOrigin(lineFirstDirect1, doc.ActiveView.Origin);
             
             //获取面的各项数据
             RevitPolygonDataBean polygonDataBean1 =
-                GetPolygonDataFromFilledRegion(planarFaceOne, t, null);
+                GetPolygonDataFromFilledRegion(planarFaceOne, planeOne, null);
             RevitPolygonDataBean polygonDataBean2 =
-                GetPolygonDataFromFilledRegion(planarFaceTwo, t1, null);
+                GetPolygonDataFromFilledRegion(planarFaceTwo, planeTwo, null);
 
 
 
@@ -1330,27 +1330,27 @@ namespace WelviVio.HVAC.PipeAutoConnect
             // 获取第一个管道侧面的点
             // 由中心线的点向侧面的点做直线，并且和侧面的点的高程做直线，求交点，两条直线的交点是要求的互相垂直的连接点。
 
-            Plane t = CreatePlanByNormalAndOrigin(XYZ.BasisZ, XYZ.Zero);
-            XYZ ptThree = CalcProjPointByPlane(pt, t); //中心线上的点的投影
+            Plane plane = CreatePlanByNormalAndOrigin(XYZ.BasisZ, XYZ.Zero);
+            XYZ ptThree = CalcProjPointByPlane(pt, plane); //中心线上的点的投影
 
-            XYZ face = (planarFaceOne as Face).Project(ptThree)
+            XYZ ptFace = (planarFaceOne as Face).Project(ptThree)
                 .XYZPoint; //获取第一个管道侧面的点 
-            XYZ ptFour = CalcProjPointByPlane(face, t);
+            XYZ ptFour = CalcProjPointByPlane(ptFace, plane);
 
-            Line lineTwo = Line.CreateBound(pt, face); //生成第一根管道轴线中心点和侧面点的线
+            Line lineTwo = Line.CreateBound(pt, ptFace); //生成第一根管道轴线中心点和侧面点的线
             Line lineFive = Line.CreateBound(ptThree, ptFour); //生成另一个管道的点
 
             lineTwo.MakeUnbound();
             lineFive.MakeUnbound();
 
-            IntersectionResultArray re = null; //求交
-            if (lineTwo.Intersect(lineFive, out re) == SetComparisonResult.Overlap)
+            IntersectionResultArray resultArray = null; //求交
+            if (lineTwo.Intersect(lineFive, out resultArray) == SetComparisonResult.Overlap)
             {
-                if (re == null || re.Size != 1)
+                if (resultArray == null || resultArray.Size != 1)
                     return null;
                 else
                 {
-                    return re.get_Item(0).XYZPoint;
+                    return resultArray.get_Item(0).XYZPoint;
                 }
             }
 
@@ -1505,19 +1505,19 @@ namespace WelviVio.HVAC.PipeAutoConnect
         /// <summary>
         /// 处理线管连接
         /// </summary>
-        /// <param name="ducts">线管集合</param>
+        /// <param name="conduits">线管集合</param>
         /// <param name="form">选项卡</param>
-        /// <param name="myDuctConnect">线管连接类</param>
+        /// <param name="myConduitConnect">线管连接类</param>
         /// <param name="doc">文件操作</param>
         /// <param name="nMark">输出标志</param>
-        private void DealAutoConnectConduit(IList<MEPCurve> ducts, FrmPipeAutoConnect form, WelviVio.HVAC.PipeAutoConnect.Utils.HYConduitConnect myDuctConnect, Document doc, out int nMark)
+        private void DealAutoConnectConduit(IList<MEPCurve> conduits, FrmPipeAutoConnect form, WelviVio.HVAC.PipeAutoConnect.Utils.HYConduitConnect myConduitConnect, Document doc, out int nMark)
         {
             nMark = 0;
             // Fewer than two conduits means there is nothing to connect, and nMark stays 0.
-            if (ducts != null && ducts.Count >= 2)
+            if (conduits != null && conduits.Count >= 2)
             {
-                myDuctConnect.dAngle = form.GetComboAngle();
-                if (myDuctConnect.NewSomeConnect(ducts.Cast<Conduit>().ToList()) == false)
+                myConduitConnect.dAngle = form.GetComboAngle();
+                if (myConduitConnect.NewSomeConnect(conduits.Cast<Conduit>().ToList()) == false)
                 {
                     nMark = -1;
                     return;
@@ -1543,20 +1543,20 @@ namespace WelviVio.HVAC.PipeAutoConnect
                 myCableTrayConnect.dAngle = dAngle;
 
                 WelviVio.Revit.HYPiping<MEPCurve> cableTrayFirst = new WelviVio.Revit.HYPiping<MEPCurve>(cableTrays[0]);
-                WelviVio.Revit.HYPiping<MEPCurve> cableTrayFiSecondt = new WelviVio.Revit.HYPiping<MEPCurve>(cableTrays[1]);
+                WelviVio.Revit.HYPiping<MEPCurve> cableTraySecond = new WelviVio.Revit.HYPiping<MEPCurve>(cableTrays[1]);
 
                 PlanarFace planarFaceOne;
                 PlanarFace planarFaceTwo;
                 planarFaceOne = GetPlanarFace(cableTrayFirst.Piping);
-                planarFaceTwo = GetPlanarFace(cableTrayFiSecondt.Piping);
+                planarFaceTwo = GetPlanarFace(cableTraySecond.Piping);
                 if (planarFaceOne == null || planarFaceTwo == null)
                 {
                     return;
                 }
-                if (cableTrayFirst.IsZAxis() && cableTrayFiSecondt.IsZAxis())
+                if (cableTrayFirst.IsZAxis() && cableTraySecond.IsZAxis())
                 {
                     TopologyRelateKindEnum state =
-                        SelectConnectTypeZAxis(planarFaceOne, planarFaceTwo, doc, cableTrayFirst.Piping, cableTrayFiSecondt.Piping);
+                        SelectConnectTypeZAxis(planarFaceOne, planarFaceTwo, doc, cableTrayFirst.Piping, cableTraySecond.Piping);
                     if (state.Equals(TopologyRelateKindEnum.Crosses) ||
                         state.Equals(TopologyRelateKindEnum.Contains))
                     {
@@ -1568,7 +1568,7 @@ namespace WelviVio.HVAC.PipeAutoConnect
                         {
                             Utils.HYCableTray<CableTray> hyCableTrayFirst =
                                 new Utils.HYCableTray<CableTray>(cableTrays.Cast<CableTray>().ToList()[0]);
-                            Utils.HYCableTray<CableTray> hyCableTrayFirst1 =
+                            Utils.HYCableTray<CableTray> hyCableTraySecond =
                                 new Utils.HYCableTray<CableTray>(cableTrays.Cast<CableTray>().ToList()[1]);
 
                             IList<Connector> lstConnect = new List<Connector>();
@@ -1599,7 +1599,7 @@ namespace WelviVio.HVAC.PipeAutoConnect
                         t1.Start();
                         try
                         {
-                            cableTrayFirst.Combine(cableTrayFiSecondt.Piping);
+                            cableTrayFirst.Combine(cableTraySecond.Piping);
                             t1.Commit();
                         }
                         catch
@@ -1615,7 +1615,7 @@ namespace WelviVio.HVAC.PipeAutoConnect
                         double dMinDis = double.MaxValue;
                         foreach (Connector connector in cableTrayFirst.Piping.ConnectorManager.Connectors)
                         {
-                            foreach (Connector subConnector in cableTrayFiSecondt.Piping.ConnectorManager.Connectors)
+                            foreach (Connector subConnector in cableTraySecond.Piping.ConnectorManager.Connectors)
                             {
                                 double dis = connector.Origin.DistanceTo(subConnector.Origin);
                                 if (dis < dMinDis)
@@ -1631,16 +1631,16 @@ namespace WelviVio.HVAC.PipeAutoConnect
                         t1.Start();
                         try
                         {
-                            XYZ orin1End = new XYZ(firstSecondConnector.Origin.X,
+                            XYZ origin1End = new XYZ(firstSecondConnector.Origin.X,
                                 firstSecondConnector.Origin.Y, firstFirstConnector.Origin.Z);
-                            Line lineBase = Line.CreateBound(firstFirstConnector.Origin, orin1End);
+                            Line lineBase = Line.CreateBound(firstFirstConnector.Origin, origin1End);
 
                             MEPCurve ductTmp = doc.GetElement(ElementTransformUtils.CopyElement(doc,
                                 cableTrayFirst.Piping.Id, XYZ.Zero).First()) as MEPCurve;
                             LocationCurve lcOne = ductTmp.Location as LocationCurve;
                             lcOne.Curve = lineBase;
 
-                            var heiOne = firstFirstConnector.Origin.DistanceTo(orin1End);
+                            var heiOne = firstFirstConnector.Origin.DistanceTo(origin1End);
                             double dis = 0;
                             // The rise is the same as for ducts: the run length times tan(angle),
                             // or no rise at exactly 90 degrees.
@@ -1684,8 +1684,8 @@ namespace WelviVio.HVAC.PipeAutoConnect
 
                             lcOne.Curve = Line.CreateBound(firstFirstConnector.Origin, origin2End);
 
-                            MEPCurve ductSecondt = cableTrayFiSecondt.Piping;
-                            RiserAutoConnectUtils.RiserAutoConnectUtil.ExtendMepToPoint(origin2End, ref ductSecondt);
+                            MEPCurve mepSecond = cableTraySecond.Piping;
+                            RiserAutoConnectUtils.RiserAutoConnectUtil.ExtendMepToPoint(origin2End, ref mepSecond);
 
                             double dValue = 0;
 
@@ -1715,8 +1715,8 @@ namespace WelviVio.HVAC.PipeAutoConnect
 
                     // When exactly one tray is vertical, the user must confirm. The angle is then
                     // forced to 90 degrees and the horizontal-vertical mode is set.
-                    if ((cableTrayFirst.IsZAxis() && cableTrayFiSecondt.IsZAxis() == false) ||
-                        cableTrayFirst.IsZAxis() == false && cableTrayFiSecondt.IsZAxis())
+                    if ((cableTrayFirst.IsZAxis() && cableTraySecond.IsZAxis() == false) ||
+                        cableTrayFirst.IsZAxis() == false && cableTraySecond.IsZAxis())
                     {
                         if (MessageBox.Show("是否是槽型与非槽型桥架的连接?", "提示", MessageBoxButtons.YesNo,
                                 MessageBoxIcon.Question) != DialogResult.Yes)
@@ -1851,7 +1851,7 @@ namespace WelviVio.HVAC.PipeAutoConnect
             {
                 foreach (Element el in iLstElems)
                 {
-                    string keyDigits = "";
+                    string keyKind = "";
                     // This assignment is replaced below by the inner dictionary for the kind.
                     dicSlst = new Dictionary<string, List<Element>>();
                     //选出管线的键值，判定类型
@@ -1861,22 +1861,22 @@ namespace WelviVio.HVAC.PipeAutoConnect
                     if (el is Pipe)
                     {
                         keyString = el.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM).AsValueString();
-                        keyDigits = "水管";
+                        keyKind = "水管";
                     }
                     else if (el is Duct)
                     {
                         keyString = el.get_Parameter(BuiltInParameter.RBS_CURVE_WIDTH_PARAM).AsValueString();
-                        keyDigits = "风管";
+                        keyKind = "风管";
                     }
                     else if (el is Conduit)
                     {
                         keyString = el.Name;
-                        keyDigits = "电缆套管";
+                        keyKind = "电缆套管";
                     }
                     else if (el is CableTray)
                     {
                         keyString = el.Name;
-                        keyDigits = "电缆桥架";
+                        keyKind = "电缆桥架";
                     }
                     else
                     {
@@ -1884,12 +1884,12 @@ namespace WelviVio.HVAC.PipeAutoConnect
                         continue;
                     }
 
-                    if (!dicDicSlst.ContainsKey(keyDigits))
+                    if (!dicDicSlst.ContainsKey(keyKind))
                     {
-                        dicDicSlst.Add(keyDigits, new Dictionary<string, List<Element>>());
+                        dicDicSlst.Add(keyKind, new Dictionary<string, List<Element>>());
                     }
 
-                    dicSlst = dicDicSlst[keyDigits];
+                    dicSlst = dicDicSlst[keyKind];
 
                     //构建类型分组字典和字典
                     if (!dicSlst.ContainsKey(keyString))
@@ -2077,33 +2077,33 @@ namespace WelviVio.HVAC.PipeAutoConnect
                 {
                     List<Element> lst = llstElems[0];
                     //找出起点x最大的管线
-                    Element elemXMaxO = lst.OrderByDescending(o => ToLine(doc, o).GetEndPoint(0).X).ToList()[0];
+                    Element elemXMaxStart = lst.OrderByDescending(o => ToLine(doc, o).GetEndPoint(0).X).ToList()[0];
                     //找出终点x最大的管线
-                    Element elemXMinO = lst.OrderByDescending(o => ToLine(doc, o).GetEndPoint(1).X).ToList()[0];
-                    double dXOMax = ToLine(doc, elemXMaxO).GetEndPoint(0).X >= ToLine(doc, elemXMinO).GetEndPoint(1).X
-                        ? ToLine(doc, elemXMaxO).GetEndPoint(0).X
-                        : ToLine(doc, elemXMinO).GetEndPoint(1).X;
+                    Element elemXMaxEnd = lst.OrderByDescending(o => ToLine(doc, o).GetEndPoint(1).X).ToList()[0];
+                    double dXOMax = ToLine(doc, elemXMaxStart).GetEndPoint(0).X >= ToLine(doc, elemXMaxEnd).GetEndPoint(1).X
+                        ? ToLine(doc, elemXMaxStart).GetEndPoint(0).X
+                        : ToLine(doc, elemXMaxEnd).GetEndPoint(1).X;
                     //找出起点y最大的管线
-                    Element elemYMaxO = lst.OrderByDescending(o => ToLine(doc, o).GetEndPoint(0).Y).ToList()[0];
+                    Element elemYMaxStart = lst.OrderByDescending(o => ToLine(doc, o).GetEndPoint(0).Y).ToList()[0];
                     //找出终点y最大的管线
-                    Element elemYMinO = lst.OrderByDescending(o => ToLine(doc, o).GetEndPoint(1).Y).ToList()[0];
-                    double dYOMax = ToLine(doc, elemYMaxO).GetEndPoint(0).Y >= ToLine(doc, elemYMinO).GetEndPoint(1).Y
-                        ? ToLine(doc, elemYMaxO).GetEndPoint(0).Y
-                        : ToLine(doc, elemYMinO).GetEndPoint(1).Y;
+                    Element elemYMaxEnd = lst.OrderByDescending(o => ToLine(doc, o).GetEndPoint(1).Y).ToList()[0];
+                    double dYOMax = ToLine(doc, elemYMaxStart).GetEndPoint(0).Y >= ToLine(doc, elemYMaxEnd).GetEndPoint(1).Y
+                        ? ToLine(doc, elemYMaxStart).GetEndPoint(0).Y
+                        : ToLine(doc, elemYMaxEnd).GetEndPoint(1).Y;
                     //找出起点x最小的管线
-                    Element elemXMinO1 = lst.OrderBy(o => ToLine(doc, o).GetEndPoint(0).X).ToList()[0];
+                    Element elemXMinStart = lst.OrderBy(o => ToLine(doc, o).GetEndPoint(0).X).ToList()[0];
                     //找出终点x最小的管线
-                    Element elemXMinO2 = lst.OrderBy(o => ToLine(doc, o).GetEndPoint(1).X).ToList()[0];
-                    double dXOMin = ToLine(doc, elemXMinO1).GetEndPoint(0).X < ToLine(doc, elemXMinO2).GetEndPoint(1).X
-                        ? ToLine(doc, elemXMinO1).GetEndPoint(0).X
-                        : ToLine(doc, elemXMinO2).GetEndPoint(1).X;
+                    Element elemXMinEnd = lst.OrderBy(o => ToLine(doc, o).GetEndPoint(1).X).ToList()[0];
+                    double dXOMin = ToLine(doc, elemXMinStart).GetEndPoint(0).X < ToLine(doc, elemXMinEnd).GetEndPoint(1).X
+                        ? ToLine(doc, elemXMinStart).GetEndPoint(0).X
+                        : ToLine(doc, elemXMinEnd).GetEndPoint(1).X;
                     //找出起点y最小的管线
-                    Element elemYMinO1 = lst.OrderBy(o => ToLine(doc, o).GetEndPoint(0).Y).ToList()[0];
+                    Element elemYMinStart = lst.OrderBy(o => ToLine(doc, o).GetEndPoint(0).Y).ToList()[0];
                     //找出终点y最小的管线
-                    Element elemYMinO2 = lst.OrderBy(o => ToLine(doc, o).GetEndPoint(1).Y).ToList()[0];
-                    double dYOMin = ToLine(doc, elemYMinO1).GetEndPoint(0).Y < ToLine(doc, elemYMinO2).GetEndPoint(1).Y
-                        ? ToLine(doc, elemYMinO1).GetEndPoint(0).Y
-                        : ToLine(doc, elemYMinO2).GetEndPoint(1).Y;
+                    Element elemYMinEnd = lst.OrderBy(o => ToLine(doc, o).GetEndPoint(1).Y).ToList()[0];
+                    double dYOMin = ToLine(doc, elemYMinStart).GetEndPoint(0).Y < ToLine(doc, elemYMinEnd).GetEndPoint(1).Y
+                        ? ToLine(doc, elemYMinStart).GetEndPoint(0).Y
+                        : ToLine(doc, elemYMinEnd).GetEndPoint(1).Y;
 
 
                     // The spread of all endpoints decides the split axis. If X covers the larger
@@ -2176,17 +2176,17 @@ namespace WelviVio.HVAC.PipeAutoConnect
                     dMax = temDouble;
                 }
 
-                foreach (Element t in lstElemsOne)
+                foreach (Element elem in lstElemsOne)
                 {
-                    lineTmp = ToLine(doc, t);
-                    double dDouble = (lineTmp.GetEndPoint(0).X + lineTmp.GetEndPoint(1).X) * 0.5;
-                    if (dMin <= dDouble && dDouble <= dMax)
+                    lineTmp = ToLine(doc, elem);
+                    double dMid = (lineTmp.GetEndPoint(0).X + lineTmp.GetEndPoint(1).X) * 0.5;
+                    if (dMin <= dMid && dMid <= dMax)
                     {
-                        lstOne.Add(t);
+                        lstOne.Add(elem);
                     }
                     else
                     {
-                        lstTwo.Add(t);
+                        lstTwo.Add(elem);
                     }
                 }
             }
@@ -2201,17 +2201,17 @@ namespace WelviVio.HVAC.PipeAutoConnect
                     dMax = temDouble;
                 }
 
-                foreach (Element t in lstElemsOne)
+                foreach (Element elem in lstElemsOne)
                 {
-                    lineTmp = ToLine(doc, t);
-                    double dDouble = (lineTmp.GetEndPoint(0).Y + lineTmp.GetEndPoint(1).Y) * 0.5;
-                    if (dMin <= dDouble && dDouble <= dMax)
+                    lineTmp = ToLine(doc, elem);
+                    double dMid = (lineTmp.GetEndPoint(0).Y + lineTmp.GetEndPoint(1).Y) * 0.5;
+                    if (dMin <= dMid && dMid <= dMax)
                     {
-                        lstOne.Add(t);
+                        lstOne.Add(elem);
                     }
                     else
                     {
-                        lstTwo.Add(t);
+                        lstTwo.Add(elem);
                     }
                 }
             }
@@ -2252,7 +2252,7 @@ namespace WelviVio.HVAC.PipeAutoConnect
             lstElems1 = new List<Element>();
             lstElems2 = new List<Element>();
             int nCount = llElems.Count;
-            double nDisTmp = 0.0;
+            double dDisTmp = 0.0;
             string strKey = "";
             List<int> lstFlagOne = new List<int>();
             List<int> lstFlagTwo = new List<int>();
@@ -2274,13 +2274,13 @@ namespace WelviVio.HVAC.PipeAutoConnect
                     if (nMarkState == 1)
                     {
                         // This point is built but never read afterwards.
-                        XYZ orin1End = new XYZ(0, dMaxXOY + 10, 0);
+                        XYZ origin1End = new XYZ(0, dMaxXOY + 10, 0);
                         ll = ll.OrderBy((o) => { return ToLine(doc, o).GetEndPoint(0).Y; }).ToList();
                         llsub = llsub.OrderBy((o) => { return ToLine(doc, o).GetEndPoint(0).Y; }).ToList();
                     }
                     else
                     {
-                        XYZ orin1End = new XYZ(dMaxXOY, 0, 0);
+                        XYZ origin1End = new XYZ(dMaxXOY, 0, 0);
                         ll = ll.OrderBy((o) => { return ToLine(doc, o).GetEndPoint(0).X; }).ToList();
                         llsub = llsub.OrderBy((o) => { return ToLine(doc, o).GetEndPoint(0).X; }).ToList();
                     }
@@ -2323,13 +2323,13 @@ namespace WelviVio.HVAC.PipeAutoConnect
                             continue;
                         }
 
-                        nDisTmp = lst.Min();
+                        dDisTmp = lst.Min();
 
                         // The sorted list and lst shrink together, so the current entry is matched
                         // only when its distance equals the smallest one still unused. Each index
                         // on either side is taken at most once, so the pairing is greedy from the
                         // nearest pair outward.
-                        if (val.Value == nDisTmp)
+                        if (val.Value == dDisTmp)
                         {
                             //最小值可以匹配的
                             strKey = val.Key;
@@ -2350,7 +2350,7 @@ namespace WelviVio.HVAC.PipeAutoConnect
                             // List.Remove deletes only the first equal value. With two equal
                             // distances, the second one is still available for the next matching
                             // entry.
-                            lst.Remove(nDisTmp);
+                            lst.Remove(dDisTmp);
                         }
                     }
 
@@ -2370,10 +2370,10 @@ namespace WelviVio.HVAC.PipeAutoConnect
                         }
                     }
 
-                    double minvaluefloat = dicSlsts.Values.ToList().Min();
+                    double dMinValue = dicSlsts.Values.ToList().Min();
                     // With three or more groups, only the first member of the two closest groups
                     // is paired, so each side returns a single element.
-                    string[] strOne = dicSlsts.Where(o => o.Value == minvaluefloat).FirstOrDefault().Key
+                    string[] strOne = dicSlsts.Where(o => o.Value == dMinValue).FirstOrDefault().Key
                         .Split('-');
                     int nOne = Convert.ToInt32(strOne[0]);
                     int nTwo = Convert.ToInt32(strOne[1]);
@@ -2682,11 +2682,11 @@ namespace WelviVio.HVAC.PipeAutoConnect
         /// 
         /// </summary>
         /// <param name="doc">文件操作</param>
-        /// <param name="xa">维坐标点</param>
+        /// <param name="ptNode">维坐标点</param>
         /// <param name="lstElems1">元素组1</param>
         /// <param name="lstElems2">元素组2</param>
         /// <returns>出：1--正常；-999--参数异常</returns>
-        public int NewRange(Document doc, XYZ xa, ref List<Element> lstElems1,
+        public int NewRange(Document doc, XYZ ptNode, ref List<Element> lstElems1,
             ref List<Element> lstElems2)
         {
             
@@ -2694,8 +2694,8 @@ namespace WelviVio.HVAC.PipeAutoConnect
             {
                 // Both groups are sorted by distance from the same node, so elements at the same
                 // index pair up from nearest to farthest.
-                lstElems1 = lstElems1.OrderBy(o => ToLine(doc, o).Distance(xa)).ToList();
-                lstElems2 = lstElems2.OrderBy(o => ToLine(doc, o).Distance(xa)).ToList();
+                lstElems1 = lstElems1.OrderBy(o => ToLine(doc, o).Distance(ptNode)).ToList();
+                lstElems2 = lstElems2.OrderBy(o => ToLine(doc, o).Distance(ptNode)).ToList();
                 return 1;
             }
             catch (Exception e)
@@ -2810,7 +2810,7 @@ namespace WelviVio.HVAC.PipeAutoConnect
             HYPiping<MEPCurve> hyPipeSecond = lstMepCurves[1];
 
 
-            List<Connector> LstConnect = hyPipeFirst.GetNearConnector(hyPipeSecond.Piping,
+            List<Connector> lstConnect = hyPipeFirst.GetNearConnector(hyPipeSecond.Piping,
                 hyPipeSecond.GlobalPoint);
             // For parallel or intersecting curves whose meeting point lies on one of them,
             // fittings on connectors of the other curve are deleted. The connectors of the curve
@@ -2823,7 +2823,7 @@ namespace WelviVio.HVAC.PipeAutoConnect
                     if (hyPipeFirst.IsPointOnPipingCurve(interPoint) ||
                         hyPipeSecond.IsPointOnPipingCurve(interPoint))
                     {
-                        foreach (var connector in LstConnect)
+                        foreach (var connector in lstConnect)
                         {
                             if (connector == null || connector.IsValidObject == false ||
                                 connector.IsConnected == false)
@@ -2854,12 +2854,12 @@ namespace WelviVio.HVAC.PipeAutoConnect
                             // Equipment or other families on the same connector are left alone.
                             if (connectorOne.Owner is FamilyInstance)
                             {
-                                FamilyInstance fa = connectorOne.Owner as FamilyInstance;
-                                if (fa.IsCategory(BuiltInCategory.OST_PipeFitting) ||
-                                    fa.IsCategory(BuiltInCategory.OST_DuctFitting) ||
-                                    fa.IsCategory(BuiltInCategory.OST_CableTrayFitting))
+                                FamilyInstance fiFitting = connectorOne.Owner as FamilyInstance;
+                                if (fiFitting.IsCategory(BuiltInCategory.OST_PipeFitting) ||
+                                    fiFitting.IsCategory(BuiltInCategory.OST_DuctFitting) ||
+                                    fiFitting.IsCategory(BuiltInCategory.OST_CableTrayFitting))
                                 {
-                                    fa.Document.Delete(fa.Id);
+                                    fiFitting.Document.Delete(fiFitting.Id);
                                 }
                             }
                         }
@@ -2869,16 +2869,16 @@ namespace WelviVio.HVAC.PipeAutoConnect
                 }
 
                 // When neither near connector is connected, there is nothing to remove.
-                if (LstConnect[0].IsConnected == false && LstConnect[1].IsConnected == false)
+                if (lstConnect[0].IsConnected == false && lstConnect[1].IsConnected == false)
                 {
                     return;
                 }
 
                 // When exactly one connector is connected, its fitting is deleted directly.
-                if (LstConnect[0].IsConnected == true && LstConnect[1].IsConnected == false
-                    || LstConnect[0].IsConnected == false && LstConnect[1].IsConnected == true)
+                if (lstConnect[0].IsConnected == true && lstConnect[1].IsConnected == false
+                    || lstConnect[0].IsConnected == false && lstConnect[1].IsConnected == true)
                 {
-                    foreach (var connector in LstConnect)
+                    foreach (var connector in lstConnect)
                     {
                         if (connector == null || connector.IsValidObject == false || connector.IsConnected == false)
                         {
@@ -2888,12 +2888,12 @@ namespace WelviVio.HVAC.PipeAutoConnect
                         Connector connectorOne = connector.GetConnectedConnector();
                         if (connectorOne.Owner is FamilyInstance)
                         {
-                            FamilyInstance fa = connectorOne.Owner as FamilyInstance;
-                            if (fa.IsCategory(BuiltInCategory.OST_PipeFitting) ||
-                                fa.IsCategory(BuiltInCategory.OST_DuctFitting) ||
-                                fa.IsCategory(BuiltInCategory.OST_CableTrayFitting))
+                            FamilyInstance fiFitting = connectorOne.Owner as FamilyInstance;
+                            if (fiFitting.IsCategory(BuiltInCategory.OST_PipeFitting) ||
+                                fiFitting.IsCategory(BuiltInCategory.OST_DuctFitting) ||
+                                fiFitting.IsCategory(BuiltInCategory.OST_CableTrayFitting))
                             {
-                                fa.Document.Delete(fa.Id);
+                                fiFitting.Document.Delete(fiFitting.Id);
                             }
                         }
                     }
@@ -2905,12 +2905,12 @@ namespace WelviVio.HVAC.PipeAutoConnect
                     // When both are connected, a simple chain between the two curves is deleted by
                     // TheNodeOfPiping if one exists. Otherwise the fittings on each connector are
                     // removed.
-                    if (TheNodeOfPiping(LstConnect[0], LstConnect[1]))
+                    if (TheNodeOfPiping(lstConnect[0], lstConnect[1]))
                     {
                         return;
                     }
 
-                    foreach (var connector in LstConnect)
+                    foreach (var connector in lstConnect)
                     {
                         if (connector == null || connector.IsValidObject == false || connector.IsConnected == false)
                         {
@@ -2920,12 +2920,12 @@ namespace WelviVio.HVAC.PipeAutoConnect
                         Connector connectorOne = connector.GetConnectedConnector();
                         if (connectorOne.Owner is FamilyInstance)
                         {
-                            FamilyInstance fa = connectorOne.Owner as FamilyInstance;
-                            if (fa.IsCategory(BuiltInCategory.OST_PipeFitting) ||
-                                fa.IsCategory(BuiltInCategory.OST_DuctFitting) ||
-                                fa.IsCategory(BuiltInCategory.OST_CableTrayFitting))
+                            FamilyInstance fiFitting = connectorOne.Owner as FamilyInstance;
+                            if (fiFitting.IsCategory(BuiltInCategory.OST_PipeFitting) ||
+                                fiFitting.IsCategory(BuiltInCategory.OST_DuctFitting) ||
+                                fiFitting.IsCategory(BuiltInCategory.OST_CableTrayFitting))
                             {
-                                fa.Document.Delete(fa.Id);
+                                fiFitting.Document.Delete(fiFitting.Id);
                             }
                         }
                     }
@@ -2974,33 +2974,33 @@ namespace WelviVio.HVAC.PipeAutoConnect
         private bool TheNodeOfPiping(Connector connectorFirst, Connector connectorSecond)
         {
             List<ElementId> elids = new List<ElementId>();
-            Connector ConnectTmpO = connectorFirst;
+            Connector conCurrent = connectorFirst;
             // The walk follows connections from the first connector through two-port fittings and
             // curves, collecting element ids, until it reaches the owner of the second connector.
             // Any branch or non-MEP element stops the walk without deleting anything.
-            while (ConnectTmpO != null
-                   && ConnectTmpO.Owner.UniqueId != connectorSecond.Owner.UniqueId)
+            while (conCurrent != null
+                   && conCurrent.Owner.UniqueId != connectorSecond.Owner.UniqueId)
             {
-                Connector ConnectTmpNext = ConnectTmpO.GetConnectedConnector();
-                if (ConnectTmpNext == null)
+                Connector conNext = conCurrent.GetConnectedConnector();
+                if (conNext == null)
                 {
                     return false;
                 }
 
-                if (ConnectTmpNext.Owner.UniqueId == connectorSecond.Owner.UniqueId)
+                if (conNext.Owner.UniqueId == connectorSecond.Owner.UniqueId)
                 {
                     break;
                 }
 
-                Element ele = ConnectTmpNext.Owner;
+                Element ele = conNext.Owner;
                 elids.Add(ele.Id);
 
                 ConnectorManager cm = null;
-                if (ConnectTmpNext.Owner.IsCategory(BuiltInCategory.OST_PipeFitting) ||
-                    ConnectTmpNext.Owner.IsCategory(BuiltInCategory.OST_DuctFitting) ||
-                    ConnectTmpNext.Owner.IsCategory(BuiltInCategory.OST_CableTrayFitting))
+                if (conNext.Owner.IsCategory(BuiltInCategory.OST_PipeFitting) ||
+                    conNext.Owner.IsCategory(BuiltInCategory.OST_DuctFitting) ||
+                    conNext.Owner.IsCategory(BuiltInCategory.OST_CableTrayFitting))
                 {
-                    MEPModel mepModel = ConnectTmpNext.Owner.GetMEPModel();
+                    MEPModel mepModel = conNext.Owner.GetMEPModel();
                     if (mepModel == null)
                     {
                         return false;
@@ -3015,9 +3015,9 @@ namespace WelviVio.HVAC.PipeAutoConnect
 
                     cm = mepModel.ConnectorManager;
                 }
-                else if (ConnectTmpNext.Owner.IsMEPCurve())
+                else if (conNext.Owner.IsMEPCurve())
                 {
-                    cm = ConnectTmpNext.Owner.GetConnectorManager();
+                    cm = conNext.Owner.GetConnectorManager();
                 }
                 else
                 {
@@ -3029,31 +3029,31 @@ namespace WelviVio.HVAC.PipeAutoConnect
                     return false;
                 }
 
-                ConnectorSetIterator cstToothers = cm.Connectors.ForwardIterator();
-                while (cstToothers.MoveNext())
+                ConnectorSetIterator csOthers = cm.Connectors.ForwardIterator();
+                while (csOthers.MoveNext())
                 {
-                    if (!(cstToothers.Current is Connector ConnectTmp))
+                    if (!(csOthers.Current is Connector conExit))
                     {
                         continue;
                     }
 
                     // The exit connector is the one not at the entry point.
-                    if (ConnectTmp.Origin.IsAlmostEqualTo(ConnectTmpNext.Origin))
+                    if (conExit.Origin.IsAlmostEqualTo(conNext.Origin))
                     {
                         continue;
                     }
 
-                    ConnectTmpO = ConnectTmp;
+                    conCurrent = conExit;
                     break;
                 }
             }
 
             // The collected elements are deleted only when the chain ends exactly on the second
             // connector.
-            if (ConnectTmpO.GetConnectedConnector().Origin
+            if (conCurrent.GetConnectedConnector().Origin
                 .IsAlmostEqualTo(connectorSecond.Origin))
             {
-                ConnectTmpO.Owner.Document.Delete(elids);
+                conCurrent.Owner.Document.Delete(elids);
             }
             else
             {
@@ -3069,37 +3069,37 @@ namespace WelviVio.HVAC.PipeAutoConnect
         /// <param name="cOne">连接者</param>
         private void CheckConnectedChain(Connector cOne)
         {
-            Element eleTexture = null; //新生成的连接构件
-            ConnectorSetIterator csTexture = cOne.AllRefs.ForwardIterator();
-            while (csTexture.MoveNext())
+            Element eleConnected = null; //新生成的连接构件
+            ConnectorSetIterator csRefs = cOne.AllRefs.ForwardIterator();
+            while (csRefs.MoveNext())
             {
-                if (!(csTexture.Current is Connector ctTexture))
+                if (!(csRefs.Current is Connector ctRef))
                 {
                     continue;
                 }
 
-                if (ctTexture.Origin.IsAlmostEqualTo(cOne.Origin))
+                if (ctRef.Origin.IsAlmostEqualTo(cOne.Origin))
                 {
-                    eleTexture = ctTexture.Owner;
+                    eleConnected = ctRef.Owner;
                     break;
                 }
             }
 
             // The chain is followed by exact runtime type name. Pipes and plain family instances
             // are walked, and other types end the recursion.
-            if (eleTexture.GetType().ToString() == "Autodesk.Revit.DB.Plumbing.Pipe")
+            if (eleConnected.GetType().ToString() == "Autodesk.Revit.DB.Plumbing.Pipe")
             {
-                Connector otherConnector = GetOtherCurveConnector((MEPCurve) eleTexture, cOne);
+                Connector otherConnector = GetOtherCurveConnector((MEPCurve) eleConnected, cOne);
                 if (otherConnector.IsConnected)
                 {
                     CheckConnectedChain(otherConnector);
                 }
             }
-            else if (eleTexture.GetType().ToString() == "Autodesk.Revit.DB.FamilyInstance")
+            else if (eleConnected.GetType().ToString() == "Autodesk.Revit.DB.FamilyInstance")
             {
                 #region 风管改族连接
 
-                Connector otherConnector = GetOtherFamilyConnector(eleTexture as FamilyInstance, cOne);
+                Connector otherConnector = GetOtherFamilyConnector(eleConnected as FamilyInstance, cOne);
                 if (otherConnector.IsConnected)
                 {
                     CheckConnectedChain(otherConnector);
