@@ -652,18 +652,18 @@ namespace WelviVio.HVAC.RiserAutoConnectUtils
         /// </summary>
         /// <param name="mepCurveA"></param>
         /// <param name="mepCurveB"></param>
-        /// <param name="TEST"></param>
+        /// <param name="dTolerance"></param>
         /// <returns></returns>
-        private bool IsPipeTwoMepApproach(MEPCurve mepCurveA,MEPCurve mepCurveB, double TEST = 0)
+        private bool IsPipeTwoMepApproach(MEPCurve mepCurveA,MEPCurve mepCurveB, double dTolerance = 0)
         {
             // Two curves are parallel when their unit directions match, or are opposite, within
-            // TEST. Non-line curves give false.
+            // dTolerance. Non-line curves give false.
             Line lineA = (mepCurveA.Location as LocationCurve).Curve as Line;
             Line lineB = (mepCurveB.Location as LocationCurve).Curve as Line;
             if (null != lineA && null != lineB)
             {
-                if (lineA.Direction.Normalize().IsAlmostEqualTo(lineB.Direction.Normalize(), TEST)
-                         || lineA.Direction.Normalize().IsAlmostEqualTo(-lineB.Direction.Normalize(), TEST))
+                if (lineA.Direction.Normalize().IsAlmostEqualTo(lineB.Direction.Normalize(), dTolerance)
+                         || lineA.Direction.Normalize().IsAlmostEqualTo(-lineB.Direction.Normalize(), dTolerance))
                 {
                     return true;
                 }
@@ -1464,7 +1464,7 @@ namespace WelviVio.HVAC.RiserAutoConnectUtils
         /// <summary>
         /// 两根有高差的水平管按角度用弯头连接
         /// </summary>
-        public static bool ConnectMepElbowFittingForAngle(List<MEPCurve> lstMepCv, double dTeeAngle, Document doc, bool bCreteHoriMep = false)
+        public static bool ConnectMepElbowFittingForAngle(List<MEPCurve> lstMepCv, double dTeeAngle, Document doc, bool bCreateHoriMep = false)
         {
             try
             {
@@ -1564,7 +1564,7 @@ namespace WelviVio.HVAC.RiserAutoConnectUtils
 
                 Connector conHoriStart = null;
                 Connector conHoriEnd = null;
-                if (bCreteHoriMep)
+                if (bCreateHoriMep)
                 {
                     HYPiping<MEPCurve> hyPiping = new HYPiping<MEPCurve>(mepFixed);
                     // The horizontal stub is the element's width plus height plus 200 mm. Ducts
@@ -1626,7 +1626,7 @@ namespace WelviVio.HVAC.RiserAutoConnectUtils
                 if (conSlopeEnd != null)
                 {
                     // Without a horizontal stub, the slope's end meets the fixed pipe directly.
-                    if (bCreteHoriMep)
+                    if (bCreateHoriMep)
                     {
                         doc.Create.NewElbowFitting(conSlopeEnd, conHoriEnd);
                     }
@@ -2707,7 +2707,7 @@ namespace WelviVio.HVAC.RiserAutoConnectUtils
         /// <summary>
         /// 创建三通
         /// </summary>
-        public bool NewTeeFitting(ref IList<Pipe> pipes, bool beReginerate = true)
+        public bool NewTeeFitting(ref IList<Pipe> pipes, bool bRegenerate = true)
         {
             bool bResult = false;
             SubTransaction subTrans = null;
@@ -2727,9 +2727,9 @@ namespace WelviVio.HVAC.RiserAutoConnectUtils
                 HYPiping<Pipe> hyPipeMainTwo = new HYPiping<Pipe>(lstSorted[2]);
                 HYPiping<Pipe> hyPipeOther = null;
 
-                if (beReginerate)
+                if (bRegenerate)
                 {
-                    // With beReginerate, the work runs in a sub-transaction. If the commit is not
+                    // With bRegenerate, the work runs in a sub-transaction. If the commit is not
                     // reached, the finally block rolls back every change made here.
                     subTrans = new SubTransaction(doc);
                     subTrans.Start();
@@ -2771,7 +2771,7 @@ namespace WelviVio.HVAC.RiserAutoConnectUtils
                     pipes.Add(hyPipeOther.Piping);
                 }
 
-                if (beReginerate)
+                if (bRegenerate)
                 {
                     doc.Regenerate();
                     subTrans.Commit();
@@ -3219,18 +3219,18 @@ namespace WelviVio.HVAC.RiserAutoConnectUtils
                 Line lineTwo = (lstPipe.Last().Location as LocationCurve).Curve as Line;
 
                 // 投影到XY平面求交
-                XYZ vecOriOne = lineOne.GetEndPoint(0);
-                XYZ vecOriTwo = new XYZ(vecOriOne.X, vecOriOne.Y, 0);
+                XYZ ptOriOne = lineOne.GetEndPoint(0);
+                XYZ ptOriTwo = new XYZ(ptOriOne.X, ptOriOne.Y, 0);
                 XYZ vecDir = (lineOne.GetEndPoint(1) - lineOne.GetEndPoint(0)).Normalize();
                 vecDir = new XYZ(vecDir.X, vecDir.Y, 0);
 
-                XYZ vecOriThree = lineTwo.GetEndPoint(1);
-                XYZ vecOriFour = new XYZ(vecOriThree.X, vecOriThree.Y, 0);
+                XYZ ptOriThree = lineTwo.GetEndPoint(1);
+                XYZ ptOriFour = new XYZ(ptOriThree.X, ptOriThree.Y, 0);
                 XYZ vecDirTwo = (lineTwo.GetEndPoint(1) - lineTwo.GetEndPoint(0)).Normalize();
                 vecDirTwo = new XYZ(vecDirTwo.X, vecDirTwo.Y, 0);
 
-                Line lineRes = Line.CreateUnbound(vecOriTwo, vecDir);
-                Curve lineRes2 = Line.CreateUnbound(vecOriFour, vecDirTwo);
+                Line lineRes = Line.CreateUnbound(ptOriTwo, vecDir);
+                Curve lineRes2 = Line.CreateUnbound(ptOriFour, vecDirTwo);
 
                 IntersectionResultArray resultArray = null;
                 lineRes.Intersect(lineRes2, out resultArray);

@@ -114,12 +114,12 @@ namespace WelviVio.HVAC.PipeAutoConnect.Utils
                     // A single intersection lying on both lines means the trays already meet. The
                     // exception then leaves this try block with bFlag still false, so the
                     // cross-fitting attempt runs next.
-                    curve1.Intersect(curve2, out IntersectionResultArray ressultArray);
-                    if (ressultArray != null && ressultArray.Size ==1)
+                    curve1.Intersect(curve2, out IntersectionResultArray resultArray);
+                    if (resultArray != null && resultArray.Size ==1)
                     {
                         var hyline1 = new HYLine(curve1 as Line);
                         var hyline2 = new HYLine(curve2 as Line);
-                        if (hyline1.IsPointOnLine(ressultArray.get_Item(0).XYZPoint) && hyline2.IsPointOnLine(ressultArray.get_Item(0).XYZPoint))
+                        if (hyline1.IsPointOnLine(resultArray.get_Item(0).XYZPoint) && hyline2.IsPointOnLine(resultArray.get_Item(0).XYZPoint))
                         {
                             throw new ArgumentNullException("已经是连续的线了");
                         }
@@ -292,27 +292,27 @@ namespace WelviVio.HVAC.PipeAutoConnect.Utils
 
                 return tempTrays;
             }
-          HYCableTray<CableTray> traj3 = new HYCableTray<CableTray>(cableTrays[2]);
+          HYCableTray<CableTray> tray3 = new HYCableTray<CableTray>(cableTrays[2]);
           // The checks run in order, so tray1 wins when it qualifies, then tray2, and otherwise
-          // traj3.
-          if (IsSideTraySame(tray1,tray2)|| IsSideTraySame(tray1, traj3))
+          // tray3.
+          if (IsSideTraySame(tray1,tray2)|| IsSideTraySame(tray1, tray3))
             {
                 tempTrays.Add(tray1.CableTray);
                 tempTrays.Add(tray1.CableTray);
                 tempTrays.Add(tray2.CableTray);
-                tempTrays.Add(traj3.CableTray);
+                tempTrays.Add(tray3.CableTray);
             }
-            else if (IsSideTraySame(tray2, traj3) || IsSideTraySame(tray2, tray1))
+            else if (IsSideTraySame(tray2, tray3) || IsSideTraySame(tray2, tray1))
             {
                 tempTrays.Add(tray2.CableTray);
                 tempTrays.Add(tray2.CableTray);
                 tempTrays.Add(tray1.CableTray);
-                tempTrays.Add(traj3.CableTray);
+                tempTrays.Add(tray3.CableTray);
             }
             else
             {
-                tempTrays.Add(traj3.CableTray);
-                tempTrays.Add(traj3.CableTray);
+                tempTrays.Add(tray3.CableTray);
+                tempTrays.Add(tray3.CableTray);
                 tempTrays.Add(tray1.CableTray);
                 tempTrays.Add(tray2.CableTray);
 
