@@ -231,7 +231,7 @@ namespace WelviVio.HVAC.PipeAutoConnect
                                             // The picked point is kept with each curve.
                                             // ClearExistingFittings uses it to choose the
                                             // connector nearest to where the user clicked.
-                                            llstProCon.Add(new HYPiping<MEPCurve>(curve as MEPCurve,
+                                            llstProCon.Add(new HYPiping<MEPCurve>(curve,
                                                 refElem.GlobalPoint));
                                         }
                                     }
@@ -693,7 +693,7 @@ namespace WelviVio.HVAC.PipeAutoConnect
                 // The riser utility is tried first. If it fails after changing the model
                 // (HasAction), nMark -1 causes a rollback. If it failed without acting, the
                 // general pipe connector is tried instead.
-                var pipeConnectUtil = new RiserAutoConnectUtils.RiserAutoConnectUtil(pipes.Cast<MEPCurve>().ToList());
+                var pipeConnectUtil = new RiserAutoConnectUtils.RiserAutoConnectUtil(pipes.ToList());
                 pipeConnectUtil.m_dAngle = form.GetComboAngle();
 
                 if (!pipeConnectUtil.AutoConnectRiser(true))
@@ -918,7 +918,7 @@ namespace WelviVio.HVAC.PipeAutoConnect
                     // elbow path, which only runs with bIsYZW set.
                     if (myDuctConnect.bIsYZW == false && bRes == false)
                     {
-                        bRes = HYDuctConnect.ConnectInclinedMepTeeFitting(ducts.Cast<MEPCurve>().ToList(),
+                        bRes = HYDuctConnect.ConnectInclinedMepTeeFitting(ducts.ToList(),
                             myDuctConnect.dAngle, doc, true);
                     }
 
@@ -932,12 +932,12 @@ namespace WelviVio.HVAC.PipeAutoConnect
                         // within 1e-9 radians.
                         if (Math.Abs(dAngle - Math.PI / 2) < 0.000000001)
                         {
-                            bRes = new HYDuctConnect().ConnectMepTeeFittingForAngle(ducts.Cast<MEPCurve>().ToList(),
+                            bRes = new HYDuctConnect().ConnectMepTeeFittingForAngle(ducts.ToList(),
                                 myDuctConnect.dAngle, doc, false);
                         }
                         else
                         {
-                            bRes = new HYDuctConnect().ConnectMepTeeFittingForAngle(ducts.Cast<MEPCurve>().ToList(),
+                            bRes = new HYDuctConnect().ConnectMepTeeFittingForAngle(ducts.ToList(),
                                 myDuctConnect.dAngle, doc, true);
                         }
                     }
@@ -958,7 +958,7 @@ namespace WelviVio.HVAC.PipeAutoConnect
                         else
                         {
                             bRes = RiserAutoConnectUtils.RiserAutoConnectUtil.ConnectMepEblowFittingForAngle(
-                                ducts.Cast<MEPCurve>().ToList(),
+                                ducts.ToList(),
                                 myDuctConnect.dAngle, doc);
                         }
                     }
@@ -1333,7 +1333,7 @@ namespace WelviVio.HVAC.PipeAutoConnect
             Plane plane = CreatePlanByNormalAndOrigin(XYZ.BasisZ, XYZ.Zero);
             XYZ ptThree = CalcProjPointByPlane(pt, plane); //中心线上的点的投影
 
-            XYZ ptFace = (planarFaceOne as Face).Project(ptThree)
+            XYZ ptFace = planarFaceOne.Project(ptThree)
                 .XYZPoint; //获取第一个管道侧面的点 
             XYZ ptFour = CalcProjPointByPlane(ptFace, plane);
 
@@ -1392,7 +1392,7 @@ namespace WelviVio.HVAC.PipeAutoConnect
                         }
                         else
                         {
-                            curveLoop.Append(curveTransform.CreateReversed() as Curve);
+                            curveLoop.Append(curveTransform.CreateReversed());
                         }
                     }
                 }
@@ -1423,8 +1423,7 @@ namespace WelviVio.HVAC.PipeAutoConnect
                     {
                         XYZ ptStart = curve.GetEndPoint(0);
                         XYZ ptEnd = curve.GetEndPoint(1);
-                        curveLoop.Append(Line.CreateBound(
-                            new XYZ(ptEnd.X, ptEnd.Y, ptEnd.Z), new XYZ(ptStart.X, ptStart.Y, ptStart.Z)));
+                        curveLoop.Append(Line.CreateBound(ptEnd, ptStart));
                     }
 
                     if (curve is Arc == false)
@@ -1440,7 +1439,7 @@ namespace WelviVio.HVAC.PipeAutoConnect
             {
                 curveLoops = new List<CurveLoop>();
                 CurveLoop curveLoopTemp = null;
-                for (int nIndex = 1; nIndex < (int) tempFace.EdgeLoops.Size; nIndex++)
+                for (int nIndex = 1; nIndex < tempFace.EdgeLoops.Size; nIndex++)
                 {
                     curveLoopTemp = new CurveLoop();
                     foreach (var edgeArrayTemp in tempFace.EdgeLoops[nIndex])
@@ -2273,14 +2272,11 @@ namespace WelviVio.HVAC.PipeAutoConnect
                     llsub = llElems[1];
                     if (nMarkState == 1)
                     {
-                        // This point is built but never read afterwards.
-                        XYZ origin1End = new XYZ(0, dMaxXOY + 10, 0);
                         ll = ll.OrderBy((o) => { return ToLine(doc, o).GetEndPoint(0).Y; }).ToList();
                         llsub = llsub.OrderBy((o) => { return ToLine(doc, o).GetEndPoint(0).Y; }).ToList();
                     }
                     else
                     {
-                        XYZ origin1End = new XYZ(dMaxXOY, 0, 0);
                         ll = ll.OrderBy((o) => { return ToLine(doc, o).GetEndPoint(0).X; }).ToList();
                         llsub = llsub.OrderBy((o) => { return ToLine(doc, o).GetEndPoint(0).X; }).ToList();
                     }
@@ -3089,7 +3085,7 @@ namespace WelviVio.HVAC.PipeAutoConnect
             // are walked, and other types end the recursion.
             if (eleConnected.GetType().ToString() == "Autodesk.Revit.DB.Plumbing.Pipe")
             {
-                Connector otherConnector = GetOtherCurveConnector((MEPCurve) eleConnected, cOne);
+                Connector otherConnector = GetOtherCurveConnector(eleConnected, cOne);
                 if (otherConnector.IsConnected)
                 {
                     CheckConnectedChain(otherConnector);

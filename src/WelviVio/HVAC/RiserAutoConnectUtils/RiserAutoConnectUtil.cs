@@ -63,7 +63,7 @@ namespace WelviVio.HVAC.RiserAutoConnectUtils
         /// <summary>
         /// 设置要处理的相交角度
         /// </summary>
-        public double m_dAngle = 1.5707963267948966;
+        public double m_dAngle = Math.PI / 2;
 
         /// <summary>
         /// 构造函数
@@ -1922,12 +1922,12 @@ namespace WelviVio.HVAC.RiserAutoConnectUtils
                         // angle. The one whose connector lies closer to the branch line is kept.
                         lstAuxRefs.First().Angle = dConAngle;
                         m_doc.Regenerate();
-                        XYZ ptTeeOne = new XYZ(lstAuxRefs.First().Origin.X, lstAuxRefs.First().Origin.Y, lstAuxRefs.First().Origin.Z);
+                        XYZ ptTeeOne = lstAuxRefs.First().Origin;
                         double dDisOne = hyLineBranch.GetProject(ptTeeOne).DistanceTo(ptTeeOne);
 
                         lstAuxRefs.First().Angle = Math.PI - dConAngle;
                         m_doc.Regenerate();
-                        XYZ ptTeeTwo = new XYZ(lstAuxRefs.First().Origin.X, lstAuxRefs.First().Origin.Y, lstAuxRefs.First().Origin.Z);
+                        XYZ ptTeeTwo = lstAuxRefs.First().Origin;
                         double dDisTwo = hyLineBranch.GetProject(ptTeeTwo).DistanceTo(ptTeeTwo);
 
                         if (dDisOne < dDisTwo)

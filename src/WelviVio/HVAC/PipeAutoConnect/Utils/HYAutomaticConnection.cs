@@ -68,7 +68,7 @@ namespace WelviVio.HVAC.PipeAutoConnect.Utils
             // document by id.
             var   id         = cableTrays[0].Id.IntegerValue;
             var   id1        = cableTrays[1].Id.IntegerValue;
-          var   curList    = cableTrays.ToList().Cast<MEPCurve>().ToList();
+          var   curList    = cableTrays.Cast<MEPCurve>().ToList();
           //从上往下连接
           if (bIsHoriVert)
           {
